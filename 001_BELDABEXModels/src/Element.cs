@@ -137,7 +137,12 @@ namespace BELDABEX.Models
     public enum BracingType
     {
         Left,
-        Right
+        Right,
+        Y,
+        K,
+        X,
+        Z,
+        V
     }
 
     public sealed record Bracing : Frame, IVerticalElement

@@ -23,8 +23,6 @@ using Xbim.Ifc4.GeometricModelResource;
 using Xbim.Ifc4.ProfileResource;
 using System;
 using Xbim.Ifc4.StructuralElementsDomain;
-using Xbim.Ifc4.ActorResource;
-using Xbim.Ifc4.FacilitiesMgmtDomain;
 
 namespace PSCADtoIFC
 {
@@ -619,7 +617,7 @@ namespace PSCADtoIFC
             var p1 = bl.Points[beldabexWall.Points[0]].Node;
             var p2 = bl.Points[beldabexWall.Points[1]].Node;
             var z_level = bl.Floors[beldabexWall.Floor].Level;
-            var bottomLevel = bl.Floors[beldabexWall.BottomFloor].Level;
+            var bottomLevel = bl.Floors[((IVerticalElement)beldabexWall).BottomFloor].Level;
             // The wall runs from the top of its own floor (plus the higher end's Z) down to the
             // bottom floor's level. Example: level 600, bottom level 300, end Z 0 and 0 give
             // height 300. It is extruded along -Z from that top point.
@@ -724,7 +722,7 @@ namespace PSCADtoIFC
 
             if (!isPile)
             {
-                var bottomLevel = bl.Floors[beldabexColumn.BottomFloor].Level;
+                var bottomLevel = bl.Floors[((IVerticalElement)beldabexColumn).BottomFloor].Level;
                 height = z_level - bottomLevel + p.Z;
             }
 
@@ -1047,9 +1045,9 @@ namespace PSCADtoIFC
             var endPoints = XbimProfileUtils.GetBracingEndPoints(0, bl, beldabexBracing);
             var ifcBuildingElements = new List<IfcBuildingElement>();
             ifcBuildingElements.Add(AddFrame(instances, ifcMaterialProfileSet, beldabexBracing, endPoints.Item1, endPoints.Item2));
-            // Diagonal bracing types produce two crossing members from end-point sets 0 and 1. The
-            // other types produce one.
-            if ((beldabexBracing.Type == BracingType.DiagonalY) || (beldabexBracing.Type == BracingType.DiagonalX) || (beldabexBracing.Type == BracingType.Diagonal))
+            // K, V and X bracings produce two members from end-point sets 0 and 1. The other types
+            // produce one.
+            if ((beldabexBracing.Type == BracingType.K) || (beldabexBracing.Type == BracingType.V) || (beldabexBracing.Type == BracingType.X))
             {
                 endPoints = XbimProfileUtils.GetBracingEndPoints(1, bl, beldabexBracing);
                 ifcBuildingElements.Add(AddFrame(instances, ifcMaterialProfileSet, beldabexBracing, endPoints.Item1, endPoints.Item2));

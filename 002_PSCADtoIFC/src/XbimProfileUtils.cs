@@ -185,7 +185,7 @@ namespace PSCADtoIFC
             Node3D P1 = beldabexModel.Points[beldabexBrace.Points[0]].Node;
             Node3D P2 = beldabexModel.Points[beldabexBrace.Points[1]].Node;
             double ITopLevel = beldabexModel.Floors[beldabexBrace.Floor].Level;
-            double IBottomLevel = beldabexModel.Floors[beldabexBrace.BottomFloor].Level;
+            double IBottomLevel = beldabexModel.Floors[((IVerticalElement)beldabexBrace).BottomFloor].Level;
 
             // For Y the member lies at the top floor. K, X and Z run from the top to the bottom
             // floor level.
