@@ -12,7 +12,7 @@ namespace BELDABEX.Models;
 /// </param>
 /// <param name="Ni">Coeficiente de Poisson (adimensional, típico: 0.3 para acero, 0.2 para concreto).</param>
 /// <param name="G">
-/// Módulo de rigidez a cortante en kg/cm², igual a E / (2 * (1 + Ni)).
+/// Peso específico en kN/m³; la densidad de masa es G / 9.80665, en t/m³.
 /// </param>
 /// <param name="Fc">
 /// Resistencia a compresión especificada (fc') en kg/cm².

@@ -250,7 +250,7 @@ namespace PSCADtoIFC
                 var v = AsDouble(split.ReadNext());
                 var other = AsDouble(split.ReadNext());
                 var type = (MaterialType)Enum.Parse(typeof(MaterialType), split.ReadNext());
-                mats[n] = new Material(n, type, name, rho, fy, fu, e, v, other);
+                mats[n] = new Material(n, type, name, e, v, rho, fy, fu, other);
             }
             return mats;
         }
@@ -381,7 +381,7 @@ namespace PSCADtoIFC
             foreach (var el in Elements)
             {
                 var id = GetMaterialIndex(el);
-                if (id > 0) used[id] = true;
+                if (id >= 0) used[id] = true;
             }
             return used;
         }

@@ -63,12 +63,13 @@ namespace PSCADtoIFC
 
 
             var beldabex = new BELDABEX();
-            // Read and conversion failures are logged as fatal instead of ending the process, so
-            // the summary below still runs.
+            // A file that Read cannot read ends the run once Read has reported it. Conversion
+            // failures are logged as fatal instead of ending the process, so the summary below
+            // still runs.
             try
             {
                 log.Information("Reading input file...");
-                beldabex.Read(_beldabexPath);
+                if (!beldabex.Read(_beldabexPath)) return;
 
                 var converter = new XbimConverter(beldabex, _ifcPath);
 

@@ -469,13 +469,13 @@ namespace PSCADtoIFC
             switch(section)
             {
                 case LSection sec:  profile = XbimProfileUtils.CreateLProfile(instances, sec.B, sec.H, sec.T); break;
-                case TSection sec:  profile = XbimProfileUtils.CreateTProfile(instances, sec.B, sec.T, sec.Tw, sec.H, sec.Profile.Ri, sec.Profile.Ro); break;
-                case BSection sec:  profile = XbimProfileUtils.CreateBProfile(instances, sec.H, sec.B, sec.T, sec.Profile.Ri, sec.Profile.Ro); break;
-                case CSection sec:  profile = XbimProfileUtils.CreateCProfile(instances, sec.H, sec.B, sec.T, sec.Tw, sec.Profile.Ri, sec.Profile.Ro); break;
+                case TSection sec:  profile = XbimProfileUtils.CreateTProfile(instances, sec.B, sec.T, sec.Tw, sec.H, sec.Profile?.Ri ?? 0, sec.Profile?.Ro ?? 0); break;
+                case BSection sec:  profile = XbimProfileUtils.CreateBProfile(instances, sec.H, sec.B, sec.T, sec.Profile?.Ri ?? 0, sec.Profile?.Ro ?? 0); break;
+                case CSection sec:  profile = XbimProfileUtils.CreateCProfile(instances, sec.H, sec.B, sec.T, sec.Tw, sec.Profile?.Ri ?? 0, sec.Profile?.Ro ?? 0); break;
                 case RSection sec:  profile = XbimProfileUtils.CreateRectangularProfile(instances, sec.B, sec.H); break;
                 case PSection sec:  profile = XbimProfileUtils.CreatePProfile(instances, sec.D, sec.D2); break;
                 case OSection sec:  profile = XbimProfileUtils.CreateCircularProfile(instances, sec.D); break;
-                case ISection sec:  profile = XbimProfileUtils.CreateIProfile(instances, sec.H, sec.B1, sec.T1, sec.Tw, sec.Profile.Ri); break;
+                case ISection sec:  profile = XbimProfileUtils.CreateIProfile(instances, sec.H, sec.B1, sec.T1, sec.Tw, sec.Profile?.Ri ?? 0); break;
                 // Section types other than those listed stop the conversion with an exception.
                 default:            throw new NotSupportedException();
             }
@@ -1076,13 +1076,13 @@ namespace PSCADtoIFC
                 return null;    // Fix the data!
 
             // Dividing by length*secDir.Z gives the unit vector from p1 to p2, reversed when the
-            // section is mirrored. The placement sits at p2 and its Axis is this vector, so the
-            // extrusion runs toward p1 or away from it depending on the sign.
+            // section is mirrored. The placement sits at p1 and its Axis is this vector; the
+            // extrusion takes the same sign, so the member always runs from p1 to p2.
             var unitDir = Vector.Divide(Vector.Subtract(p2, p1), length * secDir.Z);
             var solid = ExtrudeFrameSection(instances, ((IList<IfcMaterialProfile>)ifcMaterialProfileSet.MaterialProfiles)[0].Profile, beldabexFrame.Section, beldabexFrame.TaperFactor, insertOffset, secDir, length);
 
             // Position of the object (must be in Z-axis up, X-axis RefDirection)
-            var origin = AddUniquePoint3D(instances, p2);
+            var origin = AddUniquePoint3D(instances, p1);
             var ifcInsertAx = instances.New<IfcAxis2Placement3D>(a =>
             {
                 a.Location = origin;
@@ -1139,12 +1139,13 @@ namespace PSCADtoIFC
                 var delta = point.Y * (1 - taperSec.Size.Y / section.Size.Y);
                 var normal = new Node3D(-delta * dir.Y, delta * dir.X, dir.Z * length);
                 normal = Vector.Normalize(normal);
-                delta /= Math.Sqrt(normal.X * normal.X + normal.Y * normal.Y);
+                // A centred frame is not shifted, and its normal has no part across it to divide by.
+                if (delta != 0) delta /= Math.Sqrt(normal.X * normal.X + normal.Y * normal.Y);
                 point.X += delta * normal.X;
                 point.Y += delta * normal.Y;
 
                 ((IfcParameterizedProfileDef)taperProfile).Position = ((IfcParameterizedProfileDef)profile).Position;
-                taperProfile.ProfileName = profile.ProfileName + " Taper " + profile;
+                taperProfile.ProfileName = profile.ProfileName + " Taper " + taper;
 
                 return CreateTaperedSolid(instances, taperProfile, profile, point, normal, dir, length);
             }

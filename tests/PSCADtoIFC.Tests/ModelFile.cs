@@ -16,7 +16,7 @@ namespace PSCADtoIFC.Tests;
 internal static class ModelFile
 {
     public const string Head = "VERSION\n2\nFLOORS\n2\n  FLOOR\nФундамент|0\n  FLOOR\nЭтаж 1|300\n  FLOOR\nЭтаж 2|600\nFRAME\n"
-        + "POINTS\n8\n1|0|0|0\n2|600|0|0\n3|600|500|0\n4|0|500|0\n5|200|200|0\n6|300|200|0\n7|300|300|0\n8|200|300|0\n"
+        + "POINTS\n10\n1|0|0|0\n2|600|0|0\n3|600|500|0\n4|0|500|0\n5|200|200|0\n6|300|200|0\n7|300|300|0\n8|200|300|0\n9|400|0|0\n10|400|500|0\n"
         + "GRIDLINES\n2|0\nA|1|4\n1|1|2\n";
 
     public const string Sections = "SECTIONS\n1\nC30x30|R|0|30|0|30|0|0|0|0|0|0|0|False|0\n"
@@ -31,6 +31,18 @@ internal static class ModelFile
     public static string Element(string fields, string points) => $"{fields}\n\n{points}\n\n";
 
     public static string Elements(params string[] elements) => $"ELEMENTS\n{elements.Length}\n" + string.Concat(elements);
+
+    public static string Model(params string[] elements) => Head + Sections + Materials + Elements(elements);
+
+    /// <summary>
+    /// Reads the model as the program does.
+    /// </summary>
+    public static BELDABEX Read(string text)
+    {
+        var model = new BELDABEX();
+        Assert.True(model.Read(Write(text)));
+        return model;
+    }
 
     /// <summary>
     /// Writes the model in code page 1251 into a new folder and returns its path.
@@ -52,10 +64,10 @@ internal static class ModelFile
         var input = Write(text);
         var output = Path.ChangeExtension(input, ".ifc");
         Program.Main([input, output, .. logLevel]);
-        return Read(output);
+        return ReadIfc(output);
     }
 
-    public static string[] Read(string ifcPath) => File.ReadAllLines(ifcPath)
+    public static string[] ReadIfc(string ifcPath) => File.ReadAllLines(ifcPath)
         .Select(l => Regex.Replace(l, @"\\X2\\([0-9A-F]{4})\\X0\\", m => ((char)System.Convert.ToInt32(m.Groups[1].Value, 16)).ToString()))
         .ToArray();
 
