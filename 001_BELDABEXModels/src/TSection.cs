@@ -9,8 +9,8 @@ public sealed record TSection : BLCTSection
 
     public override void GetPoints()
     {
-        // X is half the larger of T and Tw. Y is half of H.
-        Size = new Node2D(Math.Max(T, Tw) / 2, H / 2);
+        // X is half the larger of B and Tw. Y is half of H.
+        Size = new Node2D(Math.Max(B, Tw) / 2, H / 2);
 
         // Eight corners, symmetric about the Y axis. The top part is B wide and T thick. The stem
         // is Tw wide and reaches -H/2. H = 300, T = 20 puts the top part's underside at y = 130.

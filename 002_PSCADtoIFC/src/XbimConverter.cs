@@ -814,10 +814,10 @@ namespace PSCADtoIFC
             var t = Vector.Multiply(normal, z);
             var o = Vector.Add(points[0], t);
             var origin = AddUniquePoint3D(instances, new Node3D(o.X, o.Y, o.Z + z_level));
-            // A horizontal plate (normal +Z) keeps global X as its reference direction. For any
-            // other normal, the horizontal vector perpendicular to it is used, so RefDirection
+            // A horizontal plate (normal +Z or -Z) keeps global X as its reference direction. For
+            // any other normal, the horizontal vector perpendicular to it is used, so RefDirection
             // stays orthogonal to Axis.
-            var direction = (Math.Abs(normal.Z - 1.0) < 1E-14) ? new Node2D(1, 0): Vector.Normalize(new Node2D(-normal.Y, normal.X));
+            var direction = (Math.Abs(Math.Abs(normal.Z) - 1.0) < 1E-14) ? new Node2D(1, 0): Vector.Normalize(new Node2D(-normal.Y, normal.X));
             var ifcAx = instances.New<IfcAxis2Placement3D>(a =>
             {
                 a.Location = origin;
@@ -923,7 +923,7 @@ namespace PSCADtoIFC
 
             var p = points[0];
             var origin = AddUniquePoint3D(instances, new Node3D(p.X, p.Y, p.Z));
-            var direction = (Math.Abs(normal.Z - 1.0) < 1E-14) ? new Node2D(1, 0) : Vector.Normalize(new Node2D(-normal.Y, normal.X));
+            var direction = (Math.Abs(Math.Abs(normal.Z) - 1.0) < 1E-14) ? new Node2D(1, 0) : Vector.Normalize(new Node2D(-normal.Y, normal.X));
 
             var ifcAx = instances.New<IfcAxis2Placement3D>(a =>
             {
@@ -1099,7 +1099,7 @@ namespace PSCADtoIFC
             var ifcFrame = (beldabexFrame is Beam) ? (IfcBuildingElement)instances.New<IfcBeam>() : instances.New<IfcMember>();
             ifcFrame.Name = beldabexFrame.LabelString;
             ifcFrame.ObjectType = entity;
-            ifcFrame.Description = $"Structural{entity}";
+            ifcFrame.Description = $"Structural {entity}";
             ifcFrame.Representation = rep;
             ifcFrame.ObjectPlacement = lp;
 

@@ -133,7 +133,7 @@ namespace PSCADtoIFC
             Node3D P0 = points[0];
 
             // Only a normal of exactly +Z within 1e-14 takes the plain XY branch. A downward
-            // normal (0,0,-1) goes to the projection branch.
+            // normal (0,0,-1) goes to the projection branch, with global X as e1.
             if  (Math.Abs(normal.Z - 1.0) < 1e-14)   // XY plane
             {
                 for (int i = 0; i < points.Length - 1; i++)
@@ -154,16 +154,16 @@ namespace PSCADtoIFC
             {
                 // e1 is the horizontal direction perpendicular to the normal, and e2 completes an
                 // in-plane axis pair. For a wall with normal (1,0,0), e1 = (0,1,0) and e2 =
-                // (0,0,1).
-                Node3D e1 = Vector.Normalize(new Node3D(-normal.Y, normal.X, 0.0));
+                // (0,0,1). A downward normal has no horizontal part, so e1 is global X, as the
+                // plate's placement takes it.
+                Node3D e1 = (Math.Abs(normal.Z + 1.0) < 1e-14) ? new Node3D(1, 0, 0) : Vector.Normalize(new Node3D(-normal.Y, normal.X, 0.0));
                 Node3D e2 = Vector.Normalize(Vector.CrossProduct(normal, e1));
 
                 for (int i = 0; i < points.Length-1; i++)
                 {
                    
-                    // The offset is taken as P0 minus the point, so the in-plane coordinates come
-                    // out with the opposite sign from the XY branch.
-                    Node3D P = Vector.Subtract(P0, points[i]);
+                    // The offset is taken from P0 to the point, as in the XY branch.
+                    Node3D P = Vector.Subtract(points[i], P0);
                     double X = Math.Round(Vector.DotProduct(P, e1),3);
                     double Y = Math.Round(Vector.DotProduct(P, e2),3);
                     

@@ -69,6 +69,18 @@ public class ConversionTests
         Assert.DoesNotContain(ifc, l => l.Contains("NaN"));
     }
 
+    [Fact]
+    public void PlateListedClockwiseOrSlopedLiesOnItsPoints()
+    {
+        var ifc = Convert(Model(
+            Element(Plate, "1|4|3|2|1"),
+            Element(Plate, "1|2|9|10|1"),
+            Element(Hole, "5|6|7|8|5")).Replace("9|400|0|0\n10|400|500|0", "9|600|500|300\n10|0|500|300"));
+
+        Assert.DoesNotContain(ifc, l => l.Contains("NaN"));
+        Assert.Contains(ifc, l => l.EndsWith("=IFCCARTESIANPOINT((600.,583.095));"));
+    }
+
     [Theory]
     [InlineData("X", 2)]
     [InlineData("Z", 1)]

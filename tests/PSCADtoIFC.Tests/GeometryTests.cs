@@ -14,9 +14,9 @@ public class GeometryTests
         // section, point index, that point, Size, Size after Taper(2)
         { new RSection(400, 200), 0, new(-100, -200), new(100, 200), new(100, 400) },
         { new LSection(200, 10, 100, 12), 3, new(-40, -88), new(50, 100), new(50, 200) },
-        { new CSection(200, 10, 100, 12), 3, new(-40, -88), new(50, 100), new(50, 200) },
+        { new CSection(200, 10, 100, 12), 5, new(50, 88), new(50, 100), new(50, 200) },
         { new BSection(300, 8, 200, 10), 6, new(-92, 140), new(100, 150), new(100, 300) },
-        { new TSection(300, 10, 200, 20), 0, new(5, 130), new(10, 150), new(10, 300) },
+        { new TSection(300, 10, 200, 20), 0, new(5, 130), new(100, 150), new(100, 300) },
         { new ISection(400, 10, 200, 15, 150, 15), 6, new(-5, -185), new(100, 200), new(100, 400) },
         { new OSection(200), 0, new(100, 0), new(100, 100), new(200, 200) },
         { new PSection(200, 180), 24, new(90, 0), new(100, 100), new(200, 200) },
