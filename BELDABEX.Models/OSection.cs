@@ -29,10 +29,8 @@ public record OSection : Section
         this.Points = new Node2D[24];
         for (var i = 0; i < this.Points.Length; i++)
         {
-            // Math.SinCos returns (sin, cos), so x holds the sine and y the cosine. The point is
-            // therefore (d·cos, d·sin).
-            var (x, y) = Math.SinCos(angle);
-            this.Points[i] = new Node2D(d * y, d * x);
+            var (sin, cos) = Math.SinCos(angle);
+            this.Points[i] = new Node2D(d * cos, d * sin);
             angle += step;
         }
     }

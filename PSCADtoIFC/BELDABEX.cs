@@ -81,20 +81,20 @@ namespace PSCADtoIFC
         /// </summary>
         private Node3D GetNormal(int[] points)
         {
-            Node3D a = default, pt = Points[points[0]].Node;
+            Node3D normal = default, pt = Points[points[0]].Node;
             for (int i = 1, l = points.Length; i < l; i++)
             {
                 Node3D p = pt;
                 pt = Points[points[i]].Node;
-                a.X += (p.Y - pt.Y) * (p.Z + pt.Z);
-                a.Y += (p.Z - pt.Z) * (p.X + pt.X);
-                a.Z += (p.X - pt.X) * (p.Y + pt.Y);
+                normal.X += (p.Y - pt.Y) * (p.Z + pt.Z);
+                normal.Y += (p.Z - pt.Z) * (p.X + pt.X);
+                normal.Z += (p.X - pt.X) * (p.Y + pt.Y);
             }
 
             // Normalize
-            var length = Vector.Length(a);
-            a = Vector.Divide(a, length);
-            return a;
+            var length = Vector.Length(normal);
+            normal = Vector.Divide(normal, length);
+            return normal;
         }
 
         /// <summary>
@@ -113,13 +113,13 @@ namespace PSCADtoIFC
         {
             var line = reader.ReadLine().AsSpan();
             SplitEnumerator split = line.EnumerateSplits('\t');
-            int v = int.Parse(split.ReadNext());
+            int index = int.Parse(split.ReadNext());
             // One slot more than the stated count; floors fill from index 0 upwards and the last
             // slot stays null unless the file lists more floors than it declares.
-            var floors = new Floor[v + 1];
-            v = 0;
+            var floors = new Floor[index + 1];
+            index = 0;
 
-            double height = 0, level;
+            double previousLevel = 0, level;
             while (!reader.EndOfStream)
             {
                 line = reader.ReadLine().AsSpan();
@@ -131,10 +131,10 @@ namespace PSCADtoIFC
                     level = AsDouble(split.ReadNext());
                     // Each floor stores its level and its rise over the previous floor, the first
                     // rising 0; levels 0, 3.5 and 7 give rises 0, 3.5 and 3.5.
-                    var diff = v == 0 ? 0 : level - height;
-                    floors[v] = new Floor(v, name, level, diff);
-                    height = level;
-                    v++;
+                    var height = index == 0 ? 0 : level - previousLevel;
+                    floors[index] = new Floor(index, name, level, height);
+                    previousLevel = level;
+                    index++;
                 }
                 else if (line.Equals("FRAME", StringComparison.Ordinal)) break;
             }
@@ -172,19 +172,19 @@ namespace PSCADtoIFC
         private static Gridline[] ReadGridlines(StreamReader reader)
         {
             var line = reader.ReadLine().AsSpan();
-            var i = line.IndexOf('\t');
+            var tab = line.IndexOf('\t');
             // Only the count before the first tab is used; the rest of the header line is ignored.
-            int l = int.Parse(line.Slice(0, i), NumberStyles.Integer);
-            var grids = new Gridline[l];
-            for (var j = 0; j < l; j++)
+            int count = int.Parse(line.Slice(0, tab), NumberStyles.Integer);
+            var grids = new Gridline[count];
+            for (var j = 0; j < count; j++)
             {
-                SplitEnumerator split = (line = reader.ReadLine().AsSpan()).EnumerateSplits('\t');
+                SplitEnumerator split = reader.ReadLine().AsSpan().EnumerateSplits('\t');
                 var name = split.ReadNext().ToString().Trim();
-                var pt = int.Parse(split.ReadNext(), NumberStyles.Integer);
-                var o = int.Parse(split.ReadNext(), NumberStyles.Integer);
+                var p1 = int.Parse(split.ReadNext(), NumberStyles.Integer);
+                var p2 = int.Parse(split.ReadNext(), NumberStyles.Integer);
                 // Gridline ids are 1-based positions, unlike sections and materials, which start
                 // at 0.
-                grids[j] = new Gridline(j + 1, name, pt, o);
+                grids[j] = new Gridline(j + 1, name, p1, p2);
 
             }
             return grids;

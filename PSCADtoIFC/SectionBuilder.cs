@@ -55,18 +55,18 @@ namespace PSCADtoIFC
         {
             // The shape letter picks the subclass and which dimensions it takes; an unknown letter
             // throws, which aborts the whole read.
-            var mem = CreateFromShape(Shape);
-            mem.Id = Id;
-            mem.Name = Name;
-            mem.Type = (SecType)Type;
-            mem.Material = Material;
+            var section = CreateFromShape(Shape);
+            section.Id = Id;
+            section.Name = Name;
+            section.Type = (SecType)Type;
+            section.Material = Material;
             // Only steel sections get a profile with root and toe radii, slope and cold-forming
             // data; other types keep the default.
-            if (mem.Type == SecType.Steel)
-                mem.Profile = new SteelProfile() { Ri = Ri, Ro = Ro, A1 = A1, Slope = Slope, ColdFormed = ColdFormed };
+            if (section.Type == SecType.Steel)
+                section.Profile = new SteelProfile() { Ri = Ri, Ro = Ro, A1 = A1, Slope = Slope, ColdFormed = ColdFormed };
             // Outline points are computed last, after id, name, type and material are set.
-            mem.GetPoints();
-            return mem;
+            section.GetPoints();
+            return section;
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace PSCADtoIFC
         private static Dictionary<string, IfcSurfaceStyle> _ifcSurfaceStyles
             = new Dictionary<string, IfcSurfaceStyle>();
 
-        private const double Sqrt2 = 0.70710678118654752440084436210485;
+        private const double OneOverSqrt2 = 0.70710678118654752440084436210485;
 
         #endregion
 
@@ -146,10 +146,10 @@ namespace PSCADtoIFC
                                         // For a wall, the plan distance between its two ends is
                                         // reported as its length and used in the tag, e.g.
                                         // "25x400".
-                                        var height = Vector.PlaneDistance(points[0], points[1]);
-                                        tag = $"{beldabexWall.Thickness:0}x{height:0}";
+                                        var length = Vector.PlaneDistance(points[0], points[1]);
+                                        tag = $"{beldabexWall.Thickness:0}x{length:0}";
                                         ifcElement.SetPropertySingleValue("Section", "Width",  new IfcText(beldabexWall.Thickness.ToString("0")));
-                                        ifcElement.SetPropertySingleValue("Section", "Length", new IfcText(height.ToString("0")));
+                                        ifcElement.SetPropertySingleValue("Section", "Length", new IfcText(length.ToString("0")));
                                     }
                                     else if (element is Frame beldabexFrame)
                                     {
@@ -373,7 +373,7 @@ namespace PSCADtoIFC
                     // The constant is 1/√2 ≈ 0.7071. An axis whose unit direction has |X| above it
                     // lies within 45° of the global X axis and goes to VAxes. All other axes go to
                     // UAxes, including ones at exactly 45°.
-                    if (Math.Abs(delta.X) > Sqrt2)
+                    if (Math.Abs(delta.X) > OneOverSqrt2)
                     {
                         grid.VAxes.Add(gridAxis);
                     }
@@ -419,17 +419,17 @@ namespace PSCADtoIFC
                         }));
                     });
 
-                var names = new Dictionary<string, IfcSurfaceStyle>();
-                names.Add("Wall", CreateStyle("Cyan", 0.48, 0.74, 0.74));
-                names.Add("Column", CreateStyle("Pink", 0.92, 0.60, 0.92));
-                names.Add("Slab", CreateStyle("Blue", 0.58, 0.70, 1.00));
-                names.Add("Beam", CreateStyle("Green", 0.58, 0.90, 0.58));
-                names.Add("Bracing", CreateStyle("Yellow", 1.00, 0.93, 0.67));
-                names.Add("Pile", CreateStyle("Brown", 0.74, 0.70, 0.60));
+                var styles = new Dictionary<string, IfcSurfaceStyle>();
+                styles.Add("Wall", CreateStyle("Cyan", 0.48, 0.74, 0.74));
+                styles.Add("Column", CreateStyle("Pink", 0.92, 0.60, 0.92));
+                styles.Add("Slab", CreateStyle("Blue", 0.58, 0.70, 1.00));
+                styles.Add("Beam", CreateStyle("Green", 0.58, 0.90, 0.58));
+                styles.Add("Bracing", CreateStyle("Yellow", 1.00, 0.93, 0.67));
+                styles.Add("Pile", CreateStyle("Brown", 0.74, 0.70, 0.60));
 
                 txn.Commit();
 
-                return names;
+                return styles;
             }
         }
 
@@ -959,7 +959,7 @@ namespace PSCADtoIFC
 
         /// <summary>
         /// Even-odd ray test in plan (X,Y only). Crossings of the horizontal line through the point
-        /// are counted on the left (cx) and on the right (cy). The point counts as internal only
+        /// are counted on the left and on the right. The point counts as internal only
         /// when both counts are odd. A point lying on an edge returns false, so a hole touching the
         /// plate boundary is not attached.
         /// </summary>
@@ -967,7 +967,7 @@ namespace PSCADtoIFC
         {
             int count = outline.Length;
             int i, j, k;
-            int cx = 0, cy = 0;
+            int leftCrossings = 0, rightCrossings = 0;
             // Y differences below this tolerance count as zero, so a vertex that is numerically on
             // the test line is handled by the skip logic rather than by a sign test.
             const double tol = 1e-14;
@@ -1008,8 +1008,8 @@ namespace PSCADtoIFC
                     while (dy2 == 0) { j++; if (j == count) j = 0; b = outline[j]; dy2 = DeltaY(b.Y); }
                     if (Math.Sign(dy1) != Math.Sign(dy2))
                     {
-                        if (px_intersect < point.X + tol) cx++;
-                        if (px_intersect > point.X - tol) cy++;
+                        if (px_intersect < point.X + tol) leftCrossings++;
+                        if (px_intersect > point.X - tol) rightCrossings++;
                     }
 
                     // Move the loop past the vertices already consumed by the walk so the same
@@ -1021,11 +1021,11 @@ namespace PSCADtoIFC
                     else i = count;
                 }
             }
-            // cx%2 + cy%2 is 0, 1 or 2, and only 2 gives a positive result. Example: a point in a
-            // square gets one crossing on each side, so 1+1-1 = 1 and the result is true. A point
-            // left of the square gets two crossings on its right, so 0+0-1 = -1 and the result is
-            // false.
-            return ((cx % 2 + cy % 2) - 1) > 0;
+            // leftCrossings%2 + rightCrossings%2 is 0, 1 or 2, and only 2 gives a positive result.
+            // Example: a point in a square gets one crossing on each side, so 1+1-1 = 1 and the
+            // result is true. A point left of the square gets two crossings on its right, so 0+0-1
+            // = -1 and the result is false.
+            return ((leftCrossings % 2 + rightCrossings % 2) - 1) > 0;
         }
 
         private IfcBuildingElement AddBeam(IEntityCollection instances, IfcMaterialProfileSet ifcMaterialProfileSet, Beam beldabexBeam)

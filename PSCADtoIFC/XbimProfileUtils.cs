@@ -184,8 +184,8 @@ namespace PSCADtoIFC
         {
             Node3D P1 = beldabexModel.Points[beldabexBrace.Points[0]].Node;
             Node3D P2 = beldabexModel.Points[beldabexBrace.Points[1]].Node;
-            double ITopLevel = beldabexModel.Floors[beldabexBrace.Floor].Level;
-            double IBottomLevel = beldabexModel.Floors[((IVerticalElement)beldabexBrace).BottomFloor].Level;
+            double topLevel = beldabexModel.Floors[beldabexBrace.Floor].Level;
+            double bottomLevel = beldabexModel.Floors[((IVerticalElement)beldabexBrace).BottomFloor].Level;
 
             // For Y the member lies at the top floor. K, X and Z run from the top to the bottom
             // floor level.
@@ -194,14 +194,14 @@ namespace PSCADtoIFC
                 switch (beldabexBrace.Type)
                 {
                     case BracingType.Y:
-                        P1.Z += ITopLevel;
-                        P2.Z += ITopLevel;
+                        P1.Z += topLevel;
+                        P2.Z += topLevel;
                         break;
                     case BracingType.K:
                     case BracingType.X:
                     case BracingType.Z:
-                        P1.Z += ITopLevel;
-                        P2.Z = IBottomLevel;
+                        P1.Z += topLevel;
+                        P2.Z = bottomLevel;
                         break;
                     case BracingType.V:
                         // For V, P2 moves to the midpoint of the two points, so this member ends
@@ -209,8 +209,8 @@ namespace PSCADtoIFC
                         P2.X = (P1.X + P2.X) / 2.0;
                         P2.Y = (P1.Y + P2.Y) / 2.0;
                         P2.Z = (P1.Z + P2.Z) / 2.0;
-                        P1.Z += IBottomLevel;
-                        P2.Z += ITopLevel;
+                        P1.Z += bottomLevel;
+                        P2.Z += topLevel;
                         break;
                 }
             }
@@ -219,8 +219,8 @@ namespace PSCADtoIFC
                 switch (beldabexBrace.Type)
                 {
                     case BracingType.K:
-                        P1.Z = IBottomLevel;
-                        P2.Z += ITopLevel;
+                        P1.Z = bottomLevel;
+                        P2.Z += topLevel;
                         break;
                     case BracingType.V:
                     case BracingType.X:
@@ -229,18 +229,18 @@ namespace PSCADtoIFC
                         P1.Y = (P1.Y + P2.Y) / 2.0;
                         if (beldabexBrace.Type == BracingType.X)   // in X, Move P2 to the opposite (top floor) and keep P1 in bottom floor
                         {
-                            P2.Z += ITopLevel;
+                            P2.Z += topLevel;
                             // For X, P1 sits halfway between the floors. With a relative Z of 0,
                             // top level 6 and bottom level 3, P1.Z = 4.5.
-                            P1.Z = (P1.Z + ITopLevel + IBottomLevel) / 2.0;
+                            P1.Z = (P1.Z + topLevel + bottomLevel) / 2.0;
                         }
                         else
                         {
                             // For V, the apex is at the averaged relative height raised by the top
                             // level, and the foot drops to the bottom floor.
                             P1.Z = (P1.Z + P2.Z) / 2.0;
-                            P2.Z = IBottomLevel;
-                            P1.Z += ITopLevel;
+                            P2.Z = bottomLevel;
+                            P1.Z += topLevel;
                         }
                         break;
                 }

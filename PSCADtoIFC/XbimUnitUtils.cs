@@ -18,7 +18,7 @@ namespace PSCADtoIFC
             internal const double EarthGravityAccel = 9.80665; // [m per sec^2] - standard gravity at sealevel
             internal static IfcDerivedUnit CreateKiloNewtonsPerCubicMeters(IEntityCollection instances)
             {
-                var tonTypeUnit = instances.New<IfcDerivedUnit>(u =>
+                var kiloNewtonTypeUnit = instances.New<IfcDerivedUnit>(u =>
                 {
                     u.UnitType = IfcDerivedUnitEnum.MASSDENSITYUNIT;
                     // This gives kN·m⁻³: kilonewtons to the power 1 combined with cubic metres to
@@ -37,7 +37,7 @@ namespace PSCADtoIFC
 
                 });
 
-            return tonTypeUnit;
+            return kiloNewtonTypeUnit;
             }
             internal static IfcDerivedUnit CreateTonsPerCubicMeters(IEntityCollection instances)
             {
