@@ -197,7 +197,7 @@ namespace PSCADtoIFC
         /// <returns>the Section class</returns>
         private static Section[] ReadSections(StreamReader reader)
         {
-            // 1. Read the number of sections
+            // Read the number of sections
             var count = int.Parse(reader.ReadLine().AsSpan(), NumberStyles.Integer) + 1;
             var secs = new Section[count];
             var builder = new SectionBuilder();

@@ -94,7 +94,6 @@ namespace PSCADtoIFC
 
                     // Point lookups here are used only for the wall tag below.
                     var points = element.Points.Select(p => bl.Points[p].Node).ToArray();
-                    var floor = bl.Floors[element.Floor];
                     // Storeys are returned in bl.Floors order, so the floor index selects the
                     // matching storey.
                     var ifcStorey = storeys[element.Floor];
@@ -106,8 +105,6 @@ namespace PSCADtoIFC
                         switch (element)
                         {
                             case Bracing beldabexBracing:
-                                var beldabexSection = bl.Sections[beldabexBracing.Section];
-                                var beldabexMaterial = beldabexSection.Material;
                                 var ifcBracings  = AddBracing(instances, profileSets[beldabexBracing.Section], beldabexBracing);
                                 foreach (var ifcBracing in ifcBracings)
                                 {
@@ -135,7 +132,7 @@ namespace PSCADtoIFC
 
                                 if (ifcElement != null)
                                 {
-                                    var tag = (string)null;
+                                    string tag = null;
                                     if (element is Plate beldabexPlate)
                                     {
                                         tag = $"{beldabexPlate.Thickness} cm";
@@ -531,7 +528,7 @@ namespace PSCADtoIFC
                                     p.Name          = "Mass Density";
                                     // Unit weight divided by standard gravity. Example: 25 kN/m³ /
                                     // 9.80665 ≈ 2.549 t/m³.
-                                    p.NominalValue  = new IfcMassDensityMeasure(material.G / 9.80665);
+                                    p.NominalValue  = new IfcMassDensityMeasure(material.G / XbimUnitUtils.EarthGravityAccel);
                                     p.Unit          = tonsPerCubicMeters;
                                 }),
                                 instances.New<IfcPropertySingleValue>(p =>

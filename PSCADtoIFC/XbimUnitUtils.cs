@@ -13,7 +13,7 @@ namespace PSCADtoIFC
         internal static class XbimUnitUtils
         {
             /// <summary>
-            /// This value is declared here but no method in this class reads it.
+            /// Turns a unit weight into a mass density.
             /// </summary>
             internal const double EarthGravityAccel = 9.80665; // [m per sec^2] - standard gravity at sealevel
             internal static IfcDerivedUnit CreateKiloNewtonsPerCubicMeters(IEntityCollection instances)
