@@ -91,10 +91,7 @@ namespace PSCADtoIFC
                 normal.Z += (p.X - pt.X) * (p.Y + pt.Y);
             }
 
-            // Normalize
-            var length = Vector.Length(normal);
-            normal = Vector.Divide(normal, length);
-            return normal;
+            return Vector.Normalize(normal);
         }
 
         /// <summary>
